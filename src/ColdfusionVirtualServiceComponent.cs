@@ -95,6 +95,7 @@ namespace Minonex.Services.Coldfusion.Backend {
 							try
 							{
 									path = path+ "/ROOT";
+									root.Dispose();
 									root = new DirectoryEntry(path);
 									PropertyValueCollection defaultDocList  = root.Properties["DefaultDoc"];
 									webserverInstanceIdsString= (string)defaultDocList[0];
@@ -122,6 +123,10 @@ namespace Minonex.Services.Coldfusion.Backend {
 					{
                 	ActionLog.Err(_("MSGID_WVH_25342B99"),Data.SiteName);
 					} 
+					finally
+					{
+						if (root != null) root.Dispose();
+					}
 					
 			}
 				
@@ -196,6 +201,7 @@ private ArrayList GetSubDomainsList()
 							try
 							{
 									path = path+ "/ROOT";
+									root.Dispose();
 									root = new DirectoryEntry(path);
 									PropertyValueCollection defaultDocList  = root.Properties["DefaultDoc"];
 									webserverInstanceIdsString= (string)defaultDocList[0];
@@ -235,6 +241,10 @@ if (webserverInstanceIdsString.IndexOf("default.cfm") >= 0)
 					{
                 	ActionLog.Err(_("MSGID_WVH_B86E544"),Data.SiteName);
 					} 
+					finally
+					{
+						if (root != null) root.Dispose();
+					}
 					
 			}
 
@@ -292,6 +302,10 @@ if (webserverInstanceIdsString.IndexOf("default.cfm") >= 0)
 			{
                  ActionLog.Err(_("MSGID_WVH_1E846640"),Data.SiteName);
 			} 
+			finally
+			{
+				if (root != null) root.Dispose();
+			}
         }
 
 

@@ -1,11 +1,12 @@
 // Stand-in for the IIS metabase as DirectoryServices reaches it on Windows: a text file (IIS_METABASE,
 // metabase.txt by default) of "path property value" lines. A property that is not there is empty.
+// Dispose comes from Component, as on Windows; the file holds nothing to release.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace System.DirectoryServices {
-	public class DirectoryEntry {
+	public class DirectoryEntry : ComponentModel.Component {
 		private readonly string m_Path;
 		private readonly Dictionary<string, object> m_Put = new Dictionary<string, object>();
 
