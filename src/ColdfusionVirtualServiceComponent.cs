@@ -75,7 +75,7 @@ namespace Minonex.Services.Coldfusion.Backend {
 			} 
 
 			ArrayList subDomains = GetSubDomainsList();
-			string path2 ="";
+			string subDomainName ="";
 			for (int i = 0; i < subDomains.Count; i++)
 			{
 					// This parse sits outside the try, so a non-numeric entry throws out of
@@ -88,8 +88,8 @@ namespace Minonex.Services.Coldfusion.Backend {
 							PropertyValueCollection vals = root.Properties["ServerComment"];
 							// The first ServerComment value of the IIS site is taken as the
 							// subdomain's name for the backend.
-							path2 = (string)vals[0];
-							m_RemoteObject.InstallColdfusion(path2);
+							subDomainName = (string)vals[0];
+							m_RemoteObject.InstallColdfusion(subDomainName);
 							
 							//configuring default.cfm in the subdomains root
 							try
@@ -185,7 +185,7 @@ private ArrayList GetSubDomainsList()
 			} 
 
 			ArrayList subDomains = GetSubDomainsList();
-			string path2 ="";
+			string subDomainName ="";
 			for (int i = 0; i < subDomains.Count; i++)
 			{
 					int subDomainIndex = Convert.ToInt32(subDomains[i].ToString());
@@ -194,8 +194,8 @@ private ArrayList GetSubDomainsList()
 							path = "IIS://localhost/w3svc/" + subDomainIndex;
 							root = new DirectoryEntry(path);
 							PropertyValueCollection vals = root.Properties["ServerComment"];
-							path2 = (string)vals[0];
-							m_RemoteObject.UninstallColdfusion(path2);
+							subDomainName = (string)vals[0];
+							m_RemoteObject.UninstallColdfusion(subDomainName);
 							
 							//configuring default.cfm in the subdomains root
 							try
@@ -282,7 +282,7 @@ if (webserverInstanceIdsString.IndexOf("default.cfm") >= 0)
 	[Import("AddedSubDomain", PluginType.Subscriber, "w3svc")]
         private void AddedSubDomain(int sdIndex)
         {
-			string path2 ="";
+			string subDomainName ="";
 			string path ="";
 			DirectoryEntry root=null;
 			try
@@ -290,8 +290,8 @@ if (webserverInstanceIdsString.IndexOf("default.cfm") >= 0)
               	path = "IIS://localhost/w3svc/" + sdIndex;
 					root = new DirectoryEntry(path);
 					PropertyValueCollection vals = root.Properties["ServerComment"];
-					path2 = (string)vals[0];
-					m_RemoteObject.InstallColdfusion(path2);
+					subDomainName = (string)vals[0];
+					m_RemoteObject.InstallColdfusion(subDomainName);
 			  }
 			catch(ThreadAbortException)
 		   	{
