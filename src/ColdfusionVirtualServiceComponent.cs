@@ -66,7 +66,7 @@ namespace Minonex.Services.Coldfusion.Backend {
             ActionLog.Info(_("MSGID_WVH_129C2E3D"));
 			string path ="";
 			DirectoryEntry root=null;
-			string webserverInstanceIdsString="";
+			string defaultDocs="";
 			try {
 					m_RemoteObject.InstallColdfusion(m_SiteName);
               		UpdateW3svcConfigCall("default.cfm","Add");
@@ -98,12 +98,12 @@ namespace Minonex.Services.Coldfusion.Backend {
 									root.Dispose();
 									root = new DirectoryEntry(path);
 									PropertyValueCollection defaultDocList  = root.Properties["DefaultDoc"];
-									webserverInstanceIdsString= (string)defaultDocList[0];
+									defaultDocs= (string)defaultDocList[0];
 									// The name is appended without checking for an existing entry,
 									// e.g. "index.htm,default.htm" becomes
 									// "index.htm,default.htm,default.cfm".
-									webserverInstanceIdsString = webserverInstanceIdsString +",default.cfm";
-									root.Invoke("Put", new Object[] { "DefaultDoc", webserverInstanceIdsString });
+									defaultDocs = defaultDocs +",default.cfm";
+									root.Invoke("Put", new Object[] { "DefaultDoc", defaultDocs });
 									root.CommitChanges();
 									
 							}
@@ -174,7 +174,7 @@ private ArrayList GetSubDomainsList()
             ActionLog.Info(_("MSGID_WVH_14121B4D"));
 			string path ="";
 			DirectoryEntry root = null;
-			string webserverInstanceIdsString="";
+			string defaultDocs="";
 			try {
 					        // Unlike Provision, a main-site failure here only warns, so the
 					        // subdomains are still cleaned up.
@@ -204,26 +204,26 @@ private ArrayList GetSubDomainsList()
 									root.Dispose();
 									root = new DirectoryEntry(path);
 									PropertyValueCollection defaultDocList  = root.Properties["DefaultDoc"];
-									webserverInstanceIdsString= (string)defaultDocList[0];
+									defaultDocs= (string)defaultDocList[0];
 
 
 // Whitespace is removed first so entries like " default.cfm" still match. The whole list ends up
 // without spaces.
-webserverInstanceIdsString = webserverInstanceIdsString.Replace(" ",""); 
-webserverInstanceIdsString = webserverInstanceIdsString.Replace("\t",""); 
+defaultDocs = defaultDocs.Replace(" ",""); 
+defaultDocs = defaultDocs.Replace("\t",""); 
 
-if (webserverInstanceIdsString.IndexOf("default.cfm") >= 0)
+if (defaultDocs.IndexOf("default.cfm") >= 0)
 {
     // Comma forms are removed before the bare name so no stray comma is left.
     // "a.htm,default.cfm,b.htm" becomes "a.htm,b.htm", and a sole "default.cfm" becomes empty.
     // Matching is case-sensitive.
-    webserverInstanceIdsString = webserverInstanceIdsString.Replace("default.cfm,","");
-    webserverInstanceIdsString = webserverInstanceIdsString.Replace(",default.cfm","");
-	webserverInstanceIdsString = webserverInstanceIdsString.Replace("default.cfm","");
+    defaultDocs = defaultDocs.Replace("default.cfm,","");
+    defaultDocs = defaultDocs.Replace(",default.cfm","");
+	defaultDocs = defaultDocs.Replace("default.cfm","");
 
 }
 
-									root.Invoke("Put", new Object[] { "DefaultDoc", webserverInstanceIdsString });
+									root.Invoke("Put", new Object[] { "DefaultDoc", defaultDocs });
 									root.CommitChanges();
 									
 							}
