@@ -276,7 +276,7 @@ if (defaultDocs.IndexOf("default.cfm") >= 0)
         }
 
 	/// <summary>
-	/// Called by the w3svc plug-in when a subdomain is added. It only installs ColdfusionDefaultDoc
+	/// Called by the w3svc plug-in when a subdomain is added. It only installs ColdFusion; DefaultDoc
 	/// is not changed here. Errors are logged, not thrown.
 	/// </summary>
 	[Import("AddedSubDomain", PluginType.Subscriber, "w3svc")]
